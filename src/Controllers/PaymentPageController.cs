@@ -1,0 +1,206 @@
+using BusinessLayer;
+using EntityLayer;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Paytm;
+using System;
+using System.Collections.Generic;
+using System.Configuration;
+using System.Data;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+
+namespace ValraVik.Controllers
+{
+    public class PaymentPageController : Controller
+    {
+        APITrans apibody = new APITrans();
+        APIResponse apiresponse = new APIResponse();
+        String key = "";
+        string TransUrl = "";
+
+        public class vanInfo
+        {
+            public string merchantPrefix { get; set; }
+            public string purpose { get; set; }
+        }
+
+        public class txnAmountObject
+        {
+            public string value { get; set; }
+            public string currency = "INR";
+        }
+
+        public class userInfoObject
+        {
+            public string custId = "CUST001";
+        }
+ 
+        public ActionResult PaymentPage()
+        {
+            // A missing applicant name converts to an empty string, which sends the user back to
+            // login.
+            if (Convert.ToString(Session["ApplicantName"]) == "")
+            {
+                return RedirectToAction("LoginDetail", "Login");
+            }
+            else
+            {
+                return RedirectToAction("Payment", "PaymentPage");
+            }
+        }
+
+        public ActionResult Payment()
+        {
+            Constants constants = new Constants();
+            Random random = new Random();
+            // The session key spelling must match the one the login sets, or this throws on a null
+            // session value.
+            int ApplicantId = Convert.ToInt32(Session["ApplicnatId"].ToString());
+            constants.GetData(Convert.ToString(ApplicantId));
+            // The token call fills ViewBag as a side effect; its return value is not used, so the
+            // view depends on ViewBag being set before this returns.
+            getTransactionTokenNew();
+            return View(constants);
+        }
+
+        public class APIBody
+        {
+            public string requestType = "Payment";
+            public string mid = Constants.mid;
+            public string orderId = Constants.Oid; // enter unique order id
+            public string websiteName = Constants.websiteName; // Enter the website name
+            public Dictionary<string, string> extendInfo = new Dictionary<string, string>();
+            public Dictionary<string, string> resultInfo = new Dictionary<string, string>();
+            public txnAmountObject txnAmount = new txnAmountObject();  //(Transaction Amount value/Currency)
+            public vanInfo vanInfo = new vanInfo(); //(Only for VAN based requests)
+            public userInfoObject userInfo = new userInfoObject(); //(Customer Unique ID)
+            public string callbackUrl = ConfigurationManager.AppSettings["siteurl"] + "/CallBack/CallBack";
+        }
+
+        public class APIHead
+        {
+            public string signature = "";
+        }
+
+        public class APIResponse
+        {
+            public APIHead head { get; set; }
+            public APIBody body { get; set; }
+        }
+        public class APITrans
+        {
+            public APIHead head { get; set; }
+            public APIBody body { get; set; }
+        }
+
+        /// <summary>
+        /// Builds the signed order, posts it to the gateway and stores the returned token, order
+        /// id, amount and merchant id in ViewBag for the page.
+        /// </summary>
+        public string getTransactionTokenNew()
+        {
+            
+            clsGeneral obj = new clsGeneral();
+            DataSet ds = new DataSet();
+            // Only the first row of the first table is read below; an empty result throws before
+            // the request is built.
+            ds = obj.GetPriviewDetail(Session["MobileNo"].ToString());
+            string TokenId = "";
+            Constants cons1 = new Constants();
+            apibody = new APITrans();
+            apibody.body = new APIBody();
+            apibody.head = new APIHead();
+            key = Constants.key;
+
+            // The payable total is the sum of three session values, each parsed as a whole number;
+            // for example 1000 + 500 + 90 gives 1590. A missing or non-numeric value throws here,
+            // outside the try block.
+            var amt = Convert.ToInt32(Session["RegAmt"].ToString()) + Convert.ToInt32(Session["RegistrationAmount"].ToString()) + Convert.ToInt32(Session["GstAmount"].ToString());
+            ViewBag.RegAmt = amt.ToString();
+            apibody.body.txnAmount.value = amt.ToString();
+            apibody.body.orderId = Constants.Oid; // enter unique order id
+            var orderid = apibody.body.orderId;
+
+            // Applicant details are joined into single-quoted text by hand, so a quote inside a
+            // name or address changes how the value reads.
+            apibody.body.extendInfo.Add("udf1", "{'AlloteeName':'" + ds.Tables[0].Rows[0]["ApplicantName"].ToString() + "','Gender':'" + ds.Tables[0].Rows[0]["Gender"].ToString() + "','FatherName':'" + ds.Tables[0].Rows[0]["FatherName"].ToString() + "','MobileNo':'" + ds.Tables[0].Rows[0]["MobileNo"].ToString() + "'}");
+            apibody.body.extendInfo.Add("mercUnqRef", "{'DateOfBirth':'" + ds.Tables[0].Rows[0]["DateOfBirth"].ToString() + "','ApplicantAddress':'" + ds.Tables[0].Rows[0]["ApplicantAddress"].ToString() + "','ApplicantId':'" + ds.Tables[0].Rows[0]["ApplicantId"].ToString() + "','SchemeName':'" + ds.Tables[0].Rows[0]["SchemeName"].ToString() + "','Categoryname':'" + ds.Tables[0].Rows[0]["Categoryname"].ToString() + "'}");
+
+            apibody.body.vanInfo.merchantPrefix = "AMCP";
+            apibody.body.vanInfo.purpose = "Testing";
+
+            try
+            {
+                // The signature covers only the serialized body, so every body field must be set
+                // before this line; changing the body after signing makes the signature stale.
+                string reqParamString = JsonConvert.SerializeObject(apibody.body); // contains body parameters in string format
+                //***********************Generate signature***********************
+                string signature = Checksum.generateSignature(reqParamString, key);
+                apibody.head.signature = signature;
+
+                //*************Create full request (body and signature) and convert to JSON*******************
+                string postData = JsonConvert.SerializeObject(apibody); //contains the full request
+
+                TransUrl = Constants.TransUrl;
+
+                // TLS 1.2 is forced for every later request in the process, not just this one.
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+                ServicePointManager.Expect100Continue = true;
+                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
+
+                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(TransUrl + "theia/api/v1/initiateTransaction?mid=" + apibody.body.mid + "&orderId=" + apibody.body.orderId);
+                webRequest.Method = "POST";
+                webRequest.ContentType = "application/json";
+                // ContentLength counts characters, not UTF-8 bytes, so it only matches when the
+                // serialized request is plain ASCII; applicant details with other characters make
+                // the two differ.
+                webRequest.ContentLength = postData.Length;
+                //POST the data.
+                using (var requestWriter = new System.IO.StreamWriter(webRequest.GetRequestStream()))
+                {
+                    requestWriter.Write(postData);
+                }
+
+                var webResponse = string.Empty;
+                using (var responseReader = new System.IO.StreamReader(webRequest.GetResponse().GetResponseStream()))
+                {
+                    webResponse = responseReader.ReadToEnd();
+                    apiresponse = JsonConvert.DeserializeObject<APIResponse>(webResponse);
+                }
+
+                JObject obj1 = JObject.Parse(webResponse); //parse the response
+
+                // SelectToken returns null when the response has no body.txnToken, and reading
+                // Value on it then throws into the catch below.
+                String _tnxtoken = obj1.SelectToken("body.txnToken").Value<string>(); // retrieve the transaction token
+                cons1.orderid = apibody.body.orderId;
+                cons1.txnToken = _tnxtoken;
+                txnAmountObject txnamountobj = new txnAmountObject();
+                txnamountobj.value = amt.ToString();
+                cons1.BookingAmount = txnamountobj.value;
+                cons1.midnew = apibody.body.mid;
+                var strorderid = apibody.body.orderId.ToString();
+
+
+                TokenId = cons1.txnToken;
+                ViewBag.strToken = cons1.txnToken;
+                ViewBag.orderid = cons1.orderid;
+                ViewBag.Bookingamtonly = Session["RegAmt"].ToString();
+                ViewBag.BookingAmount = cons1.BookingAmount;
+                ViewBag.Mid = cons1.midnew;
+            }
+            catch (Exception err)
+            {
+
+                // On any failure the exception message is written straight into the response and
+                // an empty token is returned, leaving the token fields in ViewBag unset.
+                Response.Write("<h3 style='color:red'; align='center'>" + err.Message + "</h3>");
+            }
+
+            return TokenId;
+        }
+    }
+}
