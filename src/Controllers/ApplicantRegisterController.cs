@@ -197,7 +197,7 @@ namespace ValraVik.Controllers
                 System.Net.ServicePointManager.Expect100Continue = true;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 System.Net.WebClient wc = new System.Net.WebClient();
-                string Output = wc.DownloadString("https://ifsc.razorpay.com/" + IfscCode);
+                string Output = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["IfscUrl"] + IfscCode);
                 return Json(Output, JsonRequestBehavior.AllowGet);
              
             }
@@ -215,7 +215,7 @@ namespace ValraVik.Controllers
                 System.Net.ServicePointManager.Expect100Continue = true;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
                 System.Net.WebClient wc = new System.Net.WebClient();
-                string Output = wc.DownloadString("https://api.postalpincode.in/pincode/" + PinCode);
+                string Output = wc.DownloadString(System.Configuration.ConfigurationManager.AppSettings["PinCodeUrl"] + PinCode);
                 return Json(Output, JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)

@@ -80,7 +80,7 @@ namespace ValraVik.Controllers
         }
         public void sendSMSToMember(string mobile, string message, String templateId)
         {
-            string url = "http://smsone.karodial.com/pushsms.php?username=YOUR_SMS_USERNAME&api_password=YOUR_SMS_API_PASSWORD&sender=eALVEVIO&to=" + HttpUtility.UrlEncode(mobile) + "&message=" + HttpUtility.UrlEncode(message) + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId + "";
+            string url = System.Configuration.ConfigurationManager.AppSettings["SmsUrl"] + "/pushsms.php?username=YOUR_SMS_USERNAME&api_password=YOUR_SMS_API_PASSWORD&sender=eALVEVIO&to=" + HttpUtility.UrlEncode(mobile) + "&message=" + HttpUtility.UrlEncode(message) + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId + "";
             HttpWebRequest httpReq = (HttpWebRequest)WebRequest.Create(url);
             HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse();
             using (StreamReader sr = new StreamReader(httpRes.GetResponseStream()))

@@ -124,7 +124,7 @@ namespace ValraVik.Controllers
                 FillDropDown(objclsApplicantMaster);
                 ViewBag.Msg = "Token Amount Not available";
 
-                return View();
+                return View(objclsApplicantMaster);
             }
             catch (Exception ex)
             {

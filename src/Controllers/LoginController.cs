@@ -66,7 +66,7 @@ namespace ValraVik.Controllers
 
         public void sendSMSToMember(string mobile, string message, string templateId)
         {
-            string strAppmsg = "http://203.0.113.10/send.aspx?username=YOUR_SMS_USERNAME&pass=YOUR_SMS_PASSWORD&route=trans1&senderid=eALVEVIO&numbers=" + Uri.EscapeDataString(mobile ?? "") + "&message=" + Uri.EscapeDataString(message ?? "") + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId ?? "";
+            string strAppmsg = System.Configuration.ConfigurationManager.AppSettings["SmsUrl"] + "/send.aspx?username=YOUR_SMS_USERNAME&pass=YOUR_SMS_PASSWORD&route=trans1&senderid=eALVEVIO&numbers=" + Uri.EscapeDataString(mobile ?? "") + "&message=" + Uri.EscapeDataString(message ?? "") + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId ?? "";
             HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strAppmsg);
             HttpWebResponse rep = (HttpWebResponse)req.GetResponse();
             using (StreamReader sr = new StreamReader(rep.GetResponseStream()))
@@ -93,6 +93,7 @@ namespace ValraVik.Controllers
                 clsGeneral GG = new clsGeneral();
                 if (objclsLogin.UserName == "Admin" && objclsLogin.Password == "YOUR_ADMIN_PASSWORD")
                 {
+                    Session["SchemeId"] = 0;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
                 if (objclsLogin.UserName == "Moradabad" && objclsLogin.Password == "YOUR_MORADABAD_PASSWORD")

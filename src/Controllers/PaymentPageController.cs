@@ -154,10 +154,9 @@ namespace ValraVik.Controllers
                 HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(TransUrl + "theia/api/v1/initiateTransaction?mid=" + apibody.body.mid + "&orderId=" + apibody.body.orderId);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/json";
-                // ContentLength counts characters, not UTF-8 bytes, so it only matches when the
-                // serialized request is plain ASCII; applicant details with other characters make
-                // the two differ.
-                webRequest.ContentLength = postData.Length;
+                // ContentLength counts the UTF-8 bytes that the writer sends, so applicant details
+                // that are not plain ASCII are sent whole.
+                webRequest.ContentLength = System.Text.Encoding.UTF8.GetByteCount(postData);
                 //POST the data.
                 using (var requestWriter = new System.IO.StreamWriter(webRequest.GetRequestStream()))
                 {
