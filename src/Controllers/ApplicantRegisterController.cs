@@ -129,14 +129,14 @@ namespace ValraVik.Controllers
                     bool IsFreedomDirectory = true;
                     bool IsHorizontalDirectory = true;
 
-                    if (IsDirectory == true)
+                    if (IsDirectory == true && (PhotoExt == ".JPG" || PhotoExt == ".JPEG" || PhotoExt == ".PNG"))
                     {
                         FileName = key.ToString() + "_Ph" + System.IO.Path.GetFileName(PhotoPath.FileName);
                         var phypath = System.IO.Path.Combine(Server.MapPath("~/FileUpload/"), FileName);
                         PhotoPath.SaveAs(phypath);
                     }
 
-                    if (IsPanDirectory == true)
+                    if (IsPanDirectory == true && (PanExt == ".PDF" || PanExt == ".JPG" || PanExt == ".JPEG" || PanExt == ".PNG"))
                     {
                         FileName = key.ToString() + "_P" + System.IO.Path.GetFileName(PanCardPath.FileName);
                         var phypath = System.IO.Path.Combine(Server.MapPath("~/FileUpload/"), FileName);

@@ -137,6 +137,7 @@ namespace ValraVik.Controllers
                     {
                         ViewBag.Msg = "Password not change.";
                         ModelState.Clear();
+                        return View();
                     }
                     return RedirectToAction("LoginDetail", "Login");
 

@@ -153,7 +153,7 @@ namespace ValraVik.Controllers
                         }
                     }
                 }
-                return View();               
+                return Json("[]", JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {
@@ -180,7 +180,7 @@ namespace ValraVik.Controllers
                         }
                     }
                 }
-                return View();
+                return Json("[]", JsonRequestBehavior.AllowGet);
             }
             catch (Exception ex)
             {

@@ -91,34 +91,34 @@ namespace ValraVik.Controllers
             {
                 clsGeneral GenObject = new clsGeneral();
                 clsGeneral GG = new clsGeneral();
-                if (objclsLogin.UserName == "Admin" && objclsLogin.Password == "YOUR_ADMIN_PASSWORD")
+                if (objclsLogin.UserName == "Admin" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["AdminPassword"])
                 {
-                    Session["SchemeId"] = 0;
+                    Session["StaffSchemeId"] = 0;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                if (objclsLogin.UserName == "Moradabad" && objclsLogin.Password == "YOUR_MORADABAD_PASSWORD")
+                if (objclsLogin.UserName == "Moradabad" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["MoradabadPassword"])
                 {
-                    Session["SchemeId"] = 4;
+                    Session["StaffSchemeId"] = 4;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                if (objclsLogin.UserName == "Gonda" && objclsLogin.Password == "YOUR_GONDA_PASSWORD")
+                if (objclsLogin.UserName == "Gonda" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["GondaPassword"])
                 {
-                    Session["SchemeId"] = 7;
+                    Session["StaffSchemeId"] = 7;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                if (objclsLogin.UserName == "Budaun" && objclsLogin.Password == "YOUR_BUDAUN_PASSWORD")
+                if (objclsLogin.UserName == "Budaun" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["BudaunPassword"])
                 {
-                    Session["SchemeId"] = 6;
+                    Session["StaffSchemeId"] = 6;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                if (objclsLogin.UserName == "Jhansi" && objclsLogin.Password == "YOUR_JHANSI_PASSWORD")
+                if (objclsLogin.UserName == "Jhansi" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["JhansiPassword"])
                 {
-                    Session["SchemeId"] = 8;
+                    Session["StaffSchemeId"] = 8;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                if (objclsLogin.UserName == "Bijnor" && objclsLogin.Password == "YOUR_BIJNOR_PASSWORD")
+                if (objclsLogin.UserName == "Bijnor" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["BijnorPassword"])
                 {
-                    Session["SchemeId"] = 9;
+                    Session["StaffSchemeId"] = 9;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
                 DataSet dsROute = GenObject.GetUIDPWD(objclsLogin.UserName, objclsLogin.Password);
@@ -171,10 +171,10 @@ namespace ValraVik.Controllers
             if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0)
             {
                 objclsLogin.UserIp = objclsLogin.GetIp();
-                objclsLogin.OTPNo = Session["OTPNo"].ToString();
-                objclsLogin.CreatedBy = Session["CreatedBy"].ToString();
-                objclsLogin.UserName = Session["UserName"].ToString();
-                objclsLogin.MobileNo = Session["MobileNo"].ToString();
+                objclsLogin.OTPNo = objclsSign.OTPNo;
+                objclsLogin.CreatedBy = Convert.ToString(Session["CreatedBy"]);
+                objclsLogin.UserName = Convert.ToString(Session["UserName"]);
+                objclsLogin.MobileNo = Convert.ToString(Session["MobileNo"]);
                 objclsLogin.RoleId = "1";
 
                 DataSet ds1 = objclsLogin.SaveData1(1);
@@ -264,7 +264,7 @@ namespace ValraVik.Controllers
             clsLogin objclsLogin = new clsLogin();
 
             DataSet dsROute = GenObject.GetOTPVrification(objclsSign.OTPNo);
-            if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0)
+            if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0 && dsROute.Tables[0].Rows[0]["MobileNo"].ToString() == Convert.ToString(Session["MobileNo"]))
             {
                 string OTPNo = dsROute.Tables[0].Rows[0]["OTPNo"].ToString();
                 string MobileNo = dsROute.Tables[0].Rows[0]["MobileNo"].ToString();

@@ -17,8 +17,9 @@ namespace ValraVik.Controllers
         public ActionResult PriviewDetail()
         {
                 clsGeneral objGeneral = new clsGeneral();
-                // Session["MobileNo"] must already be set; when it is missing, ToString throws
-                // before any lookup runs.
+                // Session["MobileNo"] is set by the registration; without it the log-in page opens.
+                if (Session["MobileNo"] == null)
+                    return RedirectToAction("LoginDetail", "Login");
                 DataSet ds = objGeneral.GetPriviewDetail(Session["MobileNo"].ToString());
 
                 // Only the first row of the first table is read. An empty result throws here, and

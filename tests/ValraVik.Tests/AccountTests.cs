@@ -26,7 +26,7 @@ namespace ValraVik.Tests
         }
 
         [Fact]
-        public async Task SignUpRefusesARegisteredNumberAndAWrongOtp()
+        public async Task SignUpRefusesARegisteredNumberAWrongOtpAndAnotherNumbersOtp()
         {
             var site = new Site();
             var mobile = Site.NewMobile();
@@ -35,16 +35,24 @@ namespace ValraVik.Tests
 
             await site.Submit("Login/Login", ("MobileNo", Site.NewMobile()), ("UserName", "Ravi Verma"));
             Assert.Contains("OTP is not correct.", await site.Submit("Login/VerifyOTP", ("OTPNo", "wrong")));
+            var other = Site.NewMobile();
+            await new Site().Submit("Login/Login", ("MobileNo", other), ("UserName", "Mala Devi"));
+            Assert.Contains("Otp does not match.", await site.Submit("Login/VerifyOTP", ("OTPNo", await Site.LastOtp(other))));
         }
 
         [Fact]
-        public async Task ForgottenPasswordIsSentByOtpAndAnUnregisteredNumberIsRefused()
+        public async Task ForgottenPasswordIsSentByOtpAndAnUnregisteredNumberOrAnotherNumbersOtpIsRefused()
         {
             var site = new Site();
             var mobile = Site.NewMobile();
             var password = await site.SignUp(mobile, "Asha Verma");
             await site.Submit("Login/ForgetPassword", ("MobileNo", mobile));
             Assert.Equal("/Login/VerifyOTPForgatePass", site.Path);
+            var second = new Site();
+            var other = Site.NewMobile();
+            await second.SignUp(other, "Ravi Verma");
+            await second.Submit("Login/ForgetPassword", ("MobileNo", other));
+            Assert.Contains("OTP is not correct.", await site.Submit("Login/VerifyOTPForgatePass", ("OTPNo", await Site.LastOtp(other))));
             await site.Submit("Login/VerifyOTPForgatePass", ("OTPNo", await Site.LastOtp(mobile)));
             Assert.Equal("/", site.Path);
             Assert.Contains("Password:  " + password, (await Site.Sms(mobile)).Last());

@@ -32,7 +32,7 @@ namespace ValraVik.Tests
         }
 
         [Fact]
-        public async Task RegistrationsReachThePreviewAndSaveTheirDocuments()
+        public async Task RegistrationsReachThePreviewAndSaveTheirDocumentsOfTheRightTypes()
         {
             foreach (var (name, scheme, category, bhk, floor, schemeName) in new[] { ("Asha Verma", 4, 1, 1, 1, "Moradabad"), ("Ravi Kumar", 7, 3, 3, 3, "Gonda") })
             {
@@ -47,6 +47,12 @@ namespace ValraVik.Tests
                 foreach (var saved in new[] { id + "_Phphoto.png", id + "_Ppan.png", id + "_Rcaste.pdf" })
                     Assert.Equal(200, (int)(await new HttpClient().GetAsync("http://127.0.0.1:8080/FileUpload/" + saved)).StatusCode);
             }
+
+            var other = Site.ApplicantId(await new Site().Register(Site.NewMobile(), "Mala Devi", 4, 1, 1, 1, photo: "photo.txt", pan: null));
+            Assert.Equal(404, (int)(await new HttpClient().GetAsync("http://127.0.0.1:8080/FileUpload/" + other + "_Phphoto.txt")).StatusCode);
+            var stranger = new Site();
+            await stranger.Get("PriviewDetail/PriviewDetail");
+            Assert.Equal("/", stranger.Path);
         }
 
         [Fact]

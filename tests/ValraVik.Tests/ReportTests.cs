@@ -21,11 +21,13 @@ namespace ValraVik.Tests
                 .Select(r => r.GetProperty("applicantid").ToString()).ToArray();
 
         [Fact]
-        public async Task StaffSeeTheApplicationsOfTheirSchemeAndTheAdminSeesAll()
+        public async Task StaffSeeTheApplicationsOfTheirSchemeTheAdminSeesAllAndAnApplicantNone()
         {
-            var moradabad = Site.ApplicantId(await new Site().Register(Site.NewMobile(), "Asha Verma", 4, 1, 1, 1));
+            var applicant = new Site();
+            var moradabad = Site.ApplicantId(await applicant.Register(Site.NewMobile(), "Asha Verma", 4, 1, 1, 1));
             var gonda = Site.ApplicantId(await new Site().Register(Site.NewMobile(), "Ravi Kumar", 7, 3, 3, 3));
             var today = DateTime.Now.ToString("yyyy-MM-dd");
+            Assert.DoesNotContain("applicantid", await applicant.Post("BookingReport/BookingReport", ("Fromdate", today), ("Todate", today)));
 
             var district = await Staff("Moradabad", "YOUR_MORADABAD_PASSWORD");
             Assert.Contains(moradabad, await Report(district, today, today));

@@ -73,8 +73,8 @@ namespace ValraVik.Tests
         public Task<string> LogIn(string user, string password, string applicantType = "General") =>
             Submit("Login/LoginDetail", ("UserName", user), ("Password", password), ("ApplicantType", applicantType));
 
-        /// <summary>Signs up, logs in, chooses the floor of a scheme's category and BHK, and registers with documents; answers the preview.</summary>
-        public async Task<string> Register(string mobile, string name, int scheme, int category, int bhk, int floor, string reservationPdf = null)
+        /// <summary>Signs up, logs in, chooses the floor of a scheme's category and BHK, and registers with documents (no PAN card where pan is null); answers the preview.</summary>
+        public async Task<string> Register(string mobile, string name, int scheme, int category, int bhk, int floor, string reservationPdf = null, string photo = "photo.png", string pan = "pan.png")
         {
             await LogIn(mobile, await SignUp(mobile, name));
             await Submit("Home/Home", ("DistrictId", "1"), ("SchemeId", scheme.ToString()), ("SchemeCategoryId", category.ToString()), ("BHK", bhk.ToString()), ("Floor", floor.ToString()));
@@ -87,8 +87,9 @@ namespace ValraVik.Tests
                 ("BankName", "State Bank of India"), ("AccountHolderName", name), ("AccountNo", "1234567890"), ("ReservationId", "1"),
                 ("RegistrationAmt", "5000"), ("HorizontalCategoryId", "1"), ("PaymentType", "Online") })
                 form.Add(new StringContent(value), key);
-            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "PhotoPath", "photo.png");
-            form.Add(new ByteArrayContent(new byte[] { 4, 5, 6 }), "PanCardPath", "pan.png");
+            form.Add(new ByteArrayContent(new byte[] { 1, 2, 3 }), "PhotoPath", photo);
+            if (pan != null)
+                form.Add(new ByteArrayContent(new byte[] { 4, 5, 6 }), "PanCardPath", pan);
             if (reservationPdf != null)
                 form.Add(new ByteArrayContent(new byte[] { 7, 8, 9 }), "ReservationCertificate", reservationPdf);
             var preview = await Send(HttpMethod.Post, "ApplicantRegister/ApplicantRegister", form);
