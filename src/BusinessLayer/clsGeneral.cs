@@ -81,12 +81,12 @@ namespace BusinessLayer
             return GetDataSet("select districtid, districtname from district where stateid = @p0 order by districtname", StateId);
         }
 
-        public DataSet GetResevation()
+        public DataSet GetReservation()
         {
             return GetDataSet("select reservationid, reservationname from reservation order by reservationid");
         }
 
-        public DataSet GetHorzentalcategory()
+        public DataSet GetHorizontalCategory()
         {
             return GetDataSet("select hcategoryid, hcategoryname from horizontalcategory order by hcategoryid");
         }
@@ -113,7 +113,7 @@ namespace BusinessLayer
         }
 
         /// <summary>The newest OTP of that number that is still valid (15 minutes).</summary>
-        public DataSet GetOTPVrification(string OTPNo)
+        public DataSet GetOTPVerification(string OTPNo)
         {
             return GetDataSet("select otpno, mobileno from otp where otpno = @p0 and createddate > now() - interval '15 minutes' order by otpid desc limit 1", OTPNo);
         }

@@ -36,8 +36,8 @@ namespace ValraVik.Controllers
         {
             clsGeneral objclsGeneral = new clsGeneral();
             objclsApplicantMaster.StateIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetState().Tables[0], "StateName", "StateId");
-            objclsApplicantMaster.ReservationIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetResevation().Tables[0], "Reservationname", "Reservationid");
-            objclsApplicantMaster.HorizontalCategoryIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetHorzentalcategory().Tables[0], "HCategoryName", "HCategoryId");
+            objclsApplicantMaster.ReservationIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetReservation().Tables[0], "Reservationname", "Reservationid");
+            objclsApplicantMaster.HorizontalCategoryIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetHorizontalCategory().Tables[0], "HCategoryName", "HCategoryId");
             objclsApplicantMaster.NomineeRelationIdList = objclsGeneral.GetListFromDataTable(objclsGeneral.GetRelation().Tables[0], "RelationName", "RelationId");
             objclsApplicantMaster.DistrictIdList = new SelectListItem[] { new SelectListItem{ Value="0", Text="---Select---"}};
         }

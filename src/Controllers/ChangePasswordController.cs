@@ -112,7 +112,7 @@ namespace ValraVik.Controllers
                 ModelState.Clear();
                 return View();
             }
-            DataSet ds = obj.GetOTPVrification(objclsSign.OTPNo);
+            DataSet ds = obj.GetOTPVerification(objclsSign.OTPNo);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0
                 && string.Equals(ds.Tables[0].Rows[0]["OTPNo"].ToString(), IssuedOTP, StringComparison.Ordinal)
                 && string.Equals(ds.Tables[0].Rows[0]["MobileNo"].ToString(), IssuedMobileNo, StringComparison.Ordinal))

@@ -66,8 +66,8 @@ namespace ValraVik.Controllers
 
         public void sendSMSToMember(string mobile, string message, string templateId)
         {
-            string strAppmsg = System.Configuration.ConfigurationManager.AppSettings["SmsUrl"] + "/send.aspx?username=YOUR_SMS_USERNAME&pass=YOUR_SMS_PASSWORD&route=trans1&senderid=eALVEVIO&numbers=" + Uri.EscapeDataString(mobile ?? "") + "&message=" + Uri.EscapeDataString(message ?? "") + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId ?? "";
-            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(strAppmsg);
+            string url = System.Configuration.ConfigurationManager.AppSettings["SmsUrl"] + "/send.aspx?username=YOUR_SMS_USERNAME&pass=YOUR_SMS_PASSWORD&route=trans1&senderid=eALVEVIO&numbers=" + Uri.EscapeDataString(mobile ?? "") + "&message=" + Uri.EscapeDataString(message ?? "") + "&priority=11&e_id=YOUR_DLT_ENTITY_ID&t_id=" + templateId ?? "";
+            HttpWebRequest req = (HttpWebRequest)WebRequest.Create(url);
             HttpWebResponse rep = (HttpWebResponse)req.GetResponse();
             using (StreamReader sr = new StreamReader(rep.GetResponseStream()))
             {
@@ -121,13 +121,13 @@ namespace ValraVik.Controllers
                     Session["StaffSchemeId"] = 9;
                     return RedirectToAction("BookingReport", "BookingReport");
                 }
-                DataSet dsROute = GenObject.GetUIDPWD(objclsLogin.UserName, objclsLogin.Password);
-                if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0)
+                DataSet dsLogin = GenObject.GetUIDPWD(objclsLogin.UserName, objclsLogin.Password);
+                if (dsLogin != null && dsLogin.Tables.Count > 0 && dsLogin.Tables[0].Rows.Count > 0)
                 {
                     ViewBag.Msg = "Login successfully";
                     Session["UserName"] = objclsLogin.UserName;
                     Session["ApplicantType"] = objclsLogin.ApplicantType;
-                    Session["ApplicantName"] = dsROute.Tables[0].Rows[0]["ApplicantName"].ToString();
+                    Session["ApplicantName"] = dsLogin.Tables[0].Rows[0]["ApplicantName"].ToString();
                     return RedirectToAction("TermsCondition", "Home");
                 }
                 else
@@ -166,9 +166,9 @@ namespace ValraVik.Controllers
             clsGeneral GenObject = new clsGeneral();
             clsLogin objclsLogin = new clsLogin();
 
-            DataSet dsROute = GenObject.GetOTPVrification(objclsSign.OTPNo);
+            DataSet dsOtp = GenObject.GetOTPVerification(objclsSign.OTPNo);
 
-            if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0)
+            if (dsOtp != null && dsOtp.Tables.Count > 0 && dsOtp.Tables[0].Rows.Count > 0)
             {
                 objclsLogin.UserIp = objclsLogin.GetIp();
                 objclsLogin.OTPNo = objclsSign.OTPNo;
@@ -263,11 +263,11 @@ namespace ValraVik.Controllers
             clsGeneral GenObject = new clsGeneral();
             clsLogin objclsLogin = new clsLogin();
 
-            DataSet dsROute = GenObject.GetOTPVrification(objclsSign.OTPNo);
-            if (dsROute != null && dsROute.Tables.Count > 0 && dsROute.Tables[0].Rows.Count > 0 && dsROute.Tables[0].Rows[0]["MobileNo"].ToString() == Convert.ToString(Session["MobileNo"]))
+            DataSet dsOtp = GenObject.GetOTPVerification(objclsSign.OTPNo);
+            if (dsOtp != null && dsOtp.Tables.Count > 0 && dsOtp.Tables[0].Rows.Count > 0 && dsOtp.Tables[0].Rows[0]["MobileNo"].ToString() == Convert.ToString(Session["MobileNo"]))
             {
-                string OTPNo = dsROute.Tables[0].Rows[0]["OTPNo"].ToString();
-                string MobileNo = dsROute.Tables[0].Rows[0]["MobileNo"].ToString();
+                string OTPNo = dsOtp.Tables[0].Rows[0]["OTPNo"].ToString();
+                string MobileNo = dsOtp.Tables[0].Rows[0]["MobileNo"].ToString();
                 Session["OTPNo"] = OTPNo;
                 Session["MobileNo"] = MobileNo;
                 DataSet ds1 = GenObject.GetPassword(MobileNo);

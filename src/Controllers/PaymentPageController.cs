@@ -15,7 +15,7 @@ namespace ValraVik.Controllers
 {
     public class PaymentPageController : Controller
     {
-        APITrans apibody = new APITrans();
+        APITrans apirequest = new APITrans();
         APIResponse apiresponse = new APIResponse();
         String key = "";
         string TransUrl = "";
@@ -55,9 +55,8 @@ namespace ValraVik.Controllers
         {
             Constants constants = new Constants();
             Random random = new Random();
-            // The session key spelling must match the one the login sets, or this throws on a null
-            // session value.
-            int ApplicantId = Convert.ToInt32(Session["ApplicnatId"].ToString());
+            // The preview sets this session value; without it this throws.
+            int ApplicantId = Convert.ToInt32(Session["ApplicantId"].ToString());
             constants.GetData(Convert.ToString(ApplicantId));
             // The token call fills ViewBag as a side effect; its return value is not used, so the
             // view depends on ViewBag being set before this returns.
@@ -108,10 +107,10 @@ namespace ValraVik.Controllers
             // the request is built.
             ds = obj.GetPriviewDetail(Session["MobileNo"].ToString());
             string TokenId = "";
-            Constants cons1 = new Constants();
-            apibody = new APITrans();
-            apibody.body = new APIBody();
-            apibody.head = new APIHead();
+            Constants order = new Constants();
+            apirequest = new APITrans();
+            apirequest.body = new APIBody();
+            apirequest.head = new APIHead();
             key = Constants.key;
 
             // The payable total is the sum of three session values, each parsed as a whole number;
@@ -119,29 +118,29 @@ namespace ValraVik.Controllers
             // outside the try block.
             var amt = Convert.ToInt32(Session["RegAmt"].ToString()) + Convert.ToInt32(Session["RegistrationAmount"].ToString()) + Convert.ToInt32(Session["GstAmount"].ToString());
             ViewBag.RegAmt = amt.ToString();
-            apibody.body.txnAmount.value = amt.ToString();
-            apibody.body.orderId = Constants.Oid; // enter unique order id
-            var orderid = apibody.body.orderId;
+            apirequest.body.txnAmount.value = amt.ToString();
+            apirequest.body.orderId = Constants.Oid; // enter unique order id
+            var orderid = apirequest.body.orderId;
 
             // Applicant details are joined into single-quoted text by hand, so a quote inside a
             // name or address changes how the value reads.
-            apibody.body.extendInfo.Add("udf1", "{'AlloteeName':'" + ds.Tables[0].Rows[0]["ApplicantName"].ToString() + "','Gender':'" + ds.Tables[0].Rows[0]["Gender"].ToString() + "','FatherName':'" + ds.Tables[0].Rows[0]["FatherName"].ToString() + "','MobileNo':'" + ds.Tables[0].Rows[0]["MobileNo"].ToString() + "'}");
-            apibody.body.extendInfo.Add("mercUnqRef", "{'DateOfBirth':'" + ds.Tables[0].Rows[0]["DateOfBirth"].ToString() + "','ApplicantAddress':'" + ds.Tables[0].Rows[0]["ApplicantAddress"].ToString() + "','ApplicantId':'" + ds.Tables[0].Rows[0]["ApplicantId"].ToString() + "','SchemeName':'" + ds.Tables[0].Rows[0]["SchemeName"].ToString() + "','Categoryname':'" + ds.Tables[0].Rows[0]["Categoryname"].ToString() + "'}");
+            apirequest.body.extendInfo.Add("udf1", "{'AlloteeName':'" + ds.Tables[0].Rows[0]["ApplicantName"].ToString() + "','Gender':'" + ds.Tables[0].Rows[0]["Gender"].ToString() + "','FatherName':'" + ds.Tables[0].Rows[0]["FatherName"].ToString() + "','MobileNo':'" + ds.Tables[0].Rows[0]["MobileNo"].ToString() + "'}");
+            apirequest.body.extendInfo.Add("mercUnqRef", "{'DateOfBirth':'" + ds.Tables[0].Rows[0]["DateOfBirth"].ToString() + "','ApplicantAddress':'" + ds.Tables[0].Rows[0]["ApplicantAddress"].ToString() + "','ApplicantId':'" + ds.Tables[0].Rows[0]["ApplicantId"].ToString() + "','SchemeName':'" + ds.Tables[0].Rows[0]["SchemeName"].ToString() + "','Categoryname':'" + ds.Tables[0].Rows[0]["Categoryname"].ToString() + "'}");
 
-            apibody.body.vanInfo.merchantPrefix = "AMCP";
-            apibody.body.vanInfo.purpose = "Testing";
+            apirequest.body.vanInfo.merchantPrefix = "AMCP";
+            apirequest.body.vanInfo.purpose = "Testing";
 
             try
             {
                 // The signature covers only the serialized body, so every body field must be set
                 // before this line; changing the body after signing makes the signature stale.
-                string reqParamString = JsonConvert.SerializeObject(apibody.body); // contains body parameters in string format
+                string reqParamString = JsonConvert.SerializeObject(apirequest.body); // contains body parameters in string format
                 //***********************Generate signature***********************
                 string signature = Checksum.generateSignature(reqParamString, key);
-                apibody.head.signature = signature;
+                apirequest.head.signature = signature;
 
                 //*************Create full request (body and signature) and convert to JSON*******************
-                string postData = JsonConvert.SerializeObject(apibody); //contains the full request
+                string postData = JsonConvert.SerializeObject(apirequest); //contains the full request
 
                 TransUrl = Constants.TransUrl;
 
@@ -151,7 +150,7 @@ namespace ValraVik.Controllers
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
-                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(TransUrl + "theia/api/v1/initiateTransaction?mid=" + apibody.body.mid + "&orderId=" + apibody.body.orderId);
+                HttpWebRequest webRequest = (HttpWebRequest)HttpWebRequest.Create(TransUrl + "theia/api/v1/initiateTransaction?mid=" + apirequest.body.mid + "&orderId=" + apirequest.body.orderId);
                 webRequest.Method = "POST";
                 webRequest.ContentType = "application/json";
                 // ContentLength counts the UTF-8 bytes that the writer sends, so applicant details
@@ -170,26 +169,26 @@ namespace ValraVik.Controllers
                     apiresponse = JsonConvert.DeserializeObject<APIResponse>(webResponse);
                 }
 
-                JObject obj1 = JObject.Parse(webResponse); //parse the response
+                JObject jsonResponse = JObject.Parse(webResponse); //parse the response
 
                 // SelectToken returns null when the response has no body.txnToken, and reading
                 // Value on it then throws into the catch below.
-                String _tnxtoken = obj1.SelectToken("body.txnToken").Value<string>(); // retrieve the transaction token
-                cons1.orderid = apibody.body.orderId;
-                cons1.txnToken = _tnxtoken;
+                String txnToken = jsonResponse.SelectToken("body.txnToken").Value<string>(); // retrieve the transaction token
+                order.orderid = apirequest.body.orderId;
+                order.txnToken = txnToken;
                 txnAmountObject txnamountobj = new txnAmountObject();
                 txnamountobj.value = amt.ToString();
-                cons1.BookingAmount = txnamountobj.value;
-                cons1.midnew = apibody.body.mid;
-                var strorderid = apibody.body.orderId.ToString();
+                order.BookingAmount = txnamountobj.value;
+                order.midnew = apirequest.body.mid;
+                var strorderid = apirequest.body.orderId.ToString();
 
 
-                TokenId = cons1.txnToken;
-                ViewBag.strToken = cons1.txnToken;
-                ViewBag.orderid = cons1.orderid;
+                TokenId = order.txnToken;
+                ViewBag.strToken = order.txnToken;
+                ViewBag.orderid = order.orderid;
                 ViewBag.Bookingamtonly = Session["RegAmt"].ToString();
-                ViewBag.BookingAmount = cons1.BookingAmount;
-                ViewBag.Mid = cons1.midnew;
+                ViewBag.BookingAmount = order.BookingAmount;
+                ViewBag.Mid = order.midnew;
             }
             catch (Exception err)
             {

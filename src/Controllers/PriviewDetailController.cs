@@ -25,9 +25,8 @@ namespace ValraVik.Controllers
                 // Only the first row of the first table is read. An empty result throws here, and
                 // any further rows are ignored.
                 ViewBag.ApplicantId = ds.Tables[0].Rows[0]["ApplicantId"].ToString();
-                // Stored under the key "ApplicnatId" exactly as spelled, so any reader of this
-                // value must use the same spelling.
-                Session["ApplicnatId"] = ViewBag.ApplicantId;
+                // The payment page reads the applicant id from the session.
+                Session["ApplicantId"] = ViewBag.ApplicantId;
                 ViewBag.CreatedDate = ds.Tables[0].Rows[0]["CreatedDate"].ToString();
                 ViewBag.FullName = ds.Tables[0].Rows[0]["ApplicantName"].ToString();
                 ViewBag.SchemeName = ds.Tables[0].Rows[0]["SchemeName"].ToString();
