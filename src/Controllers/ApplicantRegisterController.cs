@@ -66,7 +66,7 @@ namespace ValraVik.Controllers
             try
             {
                 string FileName = "";
-                string PhotoExt = "", PanExt = "", ReservationExt = "", CancelExt = "", IncomeExt = "", FreedomExt = "", CastExt = "", NomineeExt = "", HorizontalExt = "";
+                string PhotoExt = "", PanExt = "", ReservationExt = "", FreedomExt = "", HorizontalExt = "";
                 clsGeneral objclsGeneral = new clsGeneral();
 
                 if (PhotoPath != null)
@@ -231,7 +231,6 @@ namespace ValraVik.Controllers
             try
             {
                 clsGeneral objclsGeneral = new clsGeneral();
-                clsApplicantMaster objclsApplicantMaster = new clsApplicantMaster();
                 DataSet src = objclsGeneral.GetAlloteeData(MobileNo);
                 string value;
                 value = Newtonsoft.Json.JsonConvert.SerializeObject(src.Tables[0]);
@@ -259,7 +258,6 @@ namespace ValraVik.Controllers
             try
             {
                 clsGeneral objclsGeneral = new clsGeneral();
-                clsApplicantMaster objclsApplicantMaster = new clsApplicantMaster();
                 DataSet src = objclsGeneral.GetRegAmt(Convert.ToInt32(Session["SchemeId"].ToString()), Convert.ToInt32(Session["SchemeCategory"].ToString()), ReservationId);
                 string value;
                 value = Newtonsoft.Json.JsonConvert.SerializeObject(src.Tables[0]);
@@ -276,8 +274,6 @@ namespace ValraVik.Controllers
         {
             try
             {
-                string FileName = "";
-                
                 return View();
             }
             catch (Exception ex)

@@ -29,7 +29,7 @@ namespace ValraVik.Controllers
             {
                 clsGeneral objclsGeneral = new clsGeneral();
 
-                var value = objclsGeneral.GetDataForBookingReport(Convert.ToString(Fromdate), Convert.ToString(Todate), Convert.ToInt32(Session["StaffSchemeId"].ToString()));
+                var value = objclsGeneral.GetDataForBookingReport(Fromdate, Todate, Convert.ToInt32(Session["StaffSchemeId"].ToString()));
 
                 return Json(JsonConvert.SerializeObject(value.Tables[0]), JsonRequestBehavior.AllowGet); 
             }

@@ -33,12 +33,9 @@ namespace ValraVik.Controllers
                 DataSet ds = obj.GetUserDetail(objclsLogin.UserName, objclsLogin.Password);
                 if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
                 {
-                    string PasswordEncrypt = objclsLogin.NewPassword;
                     string ConfirmPassword = objclsLogin.RepeatPassword;
                     Session["ConfirmPass"] = ConfirmPassword;
                     string PassUserName = ds.Tables[0].Rows[0]["UserName"].ToString();
-                    string PassPassword = ds.Tables[0].Rows[0]["Password"].ToString();
-                    string PassOldPassord = objclsLogin.Password;
                     if (objclsLogin.UserName == PassUserName && objclsLogin.NewPassword == ConfirmPassword)
                     {
                         DataSet ds1 = objclsLogin.ValidateMobileForgatePass(objclsLogin.UserName);
@@ -85,7 +82,7 @@ namespace ValraVik.Controllers
             HttpWebResponse httpRes = (HttpWebResponse)httpReq.GetResponse();
             using (StreamReader sr = new StreamReader(httpRes.GetResponseStream()))
             {
-                string results = sr.ReadToEnd();
+                sr.ReadToEnd();
             }
         }
 
@@ -95,7 +92,7 @@ namespace ValraVik.Controllers
         }
 
         [HttpPost]
-        [AllowAnonymousAttribute]
+        [AllowAnonymous]
         [ValidateAntiForgeryToken]
         [ValidateInput(true)]
         public ActionResult VerifyOTPChangePass(clsSign objclsSign)
@@ -117,7 +114,6 @@ namespace ValraVik.Controllers
                 && string.Equals(ds.Tables[0].Rows[0]["OTPNo"].ToString(), IssuedOTP, StringComparison.Ordinal)
                 && string.Equals(ds.Tables[0].Rows[0]["MobileNo"].ToString(), IssuedMobileNo, StringComparison.Ordinal))
             {
-                string OTPNo = ds.Tables[0].Rows[0]["OTPNo"].ToString();
                 string MobileNo = ds.Tables[0].Rows[0]["MobileNo"].ToString();
                 Session.Remove("OTPNo");
                 Session["MobileNo"] = MobileNo;

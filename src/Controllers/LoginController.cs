@@ -29,7 +29,6 @@ namespace ValraVik.Controllers
             {
                 if (ModelState.IsValid)
                 {
-                    clsGeneral GenObject = new clsGeneral();
                     clsLogin objclsLogin = new clsLogin();
                     objclsLogin.UserIp = objclsLogin.GetIp();
                     Session["CreatedBy"] = objclsSign.MobileNo;
@@ -71,7 +70,7 @@ namespace ValraVik.Controllers
             HttpWebResponse rep = (HttpWebResponse)req.GetResponse();
             using (StreamReader sr = new StreamReader(rep.GetResponseStream()))
             {
-                string AppsmsResult = sr.ReadToEnd();
+                sr.ReadToEnd();
             }
         }
 
@@ -90,7 +89,6 @@ namespace ValraVik.Controllers
             try
             {
                 clsGeneral GenObject = new clsGeneral();
-                clsGeneral GG = new clsGeneral();
                 if (objclsLogin.UserName == "Admin" && objclsLogin.Password == System.Configuration.ConfigurationManager.AppSettings["AdminPassword"])
                 {
                     Session["StaffSchemeId"] = 0;
@@ -217,7 +215,6 @@ namespace ValraVik.Controllers
         {
             try
             {
-                clsGeneral GenObject = new clsGeneral();
 
                 DataSet ds = objclsLogin.ValidateMobileForgatePass(objclsLogin.MobileNo);
 
@@ -261,7 +258,6 @@ namespace ValraVik.Controllers
         public ActionResult VerifyOTPForgatePass(clsSign objclsSign)
         {
             clsGeneral GenObject = new clsGeneral();
-            clsLogin objclsLogin = new clsLogin();
 
             DataSet dsOtp = GenObject.GetOTPVerification(objclsSign.OTPNo);
             if (dsOtp != null && dsOtp.Tables.Count > 0 && dsOtp.Tables[0].Rows.Count > 0 && dsOtp.Tables[0].Rows[0]["MobileNo"].ToString() == Convert.ToString(Session["MobileNo"]))

@@ -54,7 +54,6 @@ namespace ValraVik.Controllers
         public ActionResult Payment()
         {
             Constants constants = new Constants();
-            Random random = new Random();
             // The preview sets this session value; without it this throws.
             int ApplicantId = Convert.ToInt32(Session["ApplicantId"].ToString());
             constants.GetData(Convert.ToString(ApplicantId));
@@ -102,10 +101,9 @@ namespace ValraVik.Controllers
         {
             
             clsGeneral obj = new clsGeneral();
-            DataSet ds = new DataSet();
             // Only the first row of the first table is read below; an empty result throws before
             // the request is built.
-            ds = obj.GetPriviewDetail(Session["MobileNo"].ToString());
+            DataSet ds = obj.GetPriviewDetail(Session["MobileNo"].ToString());
             string TokenId = "";
             Constants order = new Constants();
             apirequest = new APITrans();
@@ -120,7 +118,6 @@ namespace ValraVik.Controllers
             ViewBag.RegAmt = amt.ToString();
             apirequest.body.txnAmount.value = amt.ToString();
             apirequest.body.orderId = Constants.Oid; // enter unique order id
-            var orderid = apirequest.body.orderId;
 
             // Applicant details are joined into single-quoted text by hand, so a quote inside a
             // name or address changes how the value reads.
@@ -145,8 +142,6 @@ namespace ValraVik.Controllers
                 TransUrl = Constants.TransUrl;
 
                 // TLS 1.2 is forced for every later request in the process, not just this one.
-                ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-
                 ServicePointManager.Expect100Continue = true;
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
@@ -176,11 +171,8 @@ namespace ValraVik.Controllers
                 String txnToken = jsonResponse.SelectToken("body.txnToken").Value<string>(); // retrieve the transaction token
                 order.orderid = apirequest.body.orderId;
                 order.txnToken = txnToken;
-                txnAmountObject txnamountobj = new txnAmountObject();
-                txnamountobj.value = amt.ToString();
-                order.BookingAmount = txnamountobj.value;
+                order.BookingAmount = amt.ToString();
                 order.midnew = apirequest.body.mid;
-                var strorderid = apirequest.body.orderId.ToString();
 
 
                 TokenId = order.txnToken;
