@@ -89,12 +89,12 @@ namespace ValraVik.Controllers
             }
         }
 
+        #endregion
+        #region ******************Home***********
         [HttpPost]
         [AllowAnonymous]
         [ValidateAntiForgeryToken]
         [ValidateInput(true)]
-        #endregion
-        #region ******************Home***********
         public ActionResult Home(clsApplicantMaster objclsApplicantMaster)
         {
             try
@@ -149,7 +149,7 @@ namespace ValraVik.Controllers
                        
                         if (ds.Tables[0].Rows.Count > 0)
                         {
-                            return Json((JsonConvert.SerializeObject(ds.Tables[0])), JsonRequestBehavior.AllowGet);
+                            return Json(JsonConvert.SerializeObject(ds.Tables[0]), JsonRequestBehavior.AllowGet);
                         }
                     }
                 }
@@ -176,7 +176,7 @@ namespace ValraVik.Controllers
 
                         if (ds.Tables[0].Rows.Count > 0)
                         {
-                            return Json((JsonConvert.SerializeObject(ds.Tables[0])), JsonRequestBehavior.AllowGet);
+                            return Json(JsonConvert.SerializeObject(ds.Tables[0]), JsonRequestBehavior.AllowGet);
                         }
                     }
                 }
